@@ -156,6 +156,7 @@ namespace RadialMenuUI
                 Close();
                 return;
             }
+            if (_input.CancelPressed()) { CancelAndClose(); return; }
 
             if (_input.OpenSubmenuPressed() && OpenSelectedSubmenu())
             {
@@ -307,6 +308,7 @@ namespace RadialMenuUI
             _hoverArmed = true;
             _input.ResetForOpen();
             System.Array.Clear(_variantIndexBySlot, 0, _variantIndexBySlot.Length);
+            RestoreConfirmedVariants(Current);
             OpenedAtGameTime = GTA.Game.GameTime;
 
             GTA.Audio.PlaySoundFrontendAndForget(SoundSelect, SoundSet);

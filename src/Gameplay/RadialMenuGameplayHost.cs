@@ -144,6 +144,7 @@ namespace RadialMenuUI.Gameplay
             // Attack, aim and weapon-select controls and the game's own weapon wheel are
             // suppressed so input goes only to this menu.
             Function.Call(Hash.DISABLE_CONTROL_ACTION, 0, 24, true);
+            Function.Call(Hash.DISABLE_CONTROL_ACTION, 0, 25, true);
             Function.Call(Hash.DISABLE_CONTROL_ACTION, 0, 257, true);
             Function.Call(Hash.DISABLE_CONTROL_ACTION, 0, 263, true);
             Function.Call(Hash.DISABLE_CONTROL_ACTION, 0, 264, true);
