@@ -76,7 +76,6 @@ namespace GTA.StandIn
         public static Frame LastFrame { get; private set; } = new Frame();
         public static readonly List<string> Sounds = new List<string>();
         public static readonly List<string> Notifications = new List<string>();
-        public static readonly List<float> TimeScales = new List<float>();
         internal static readonly List<Script> Scripts = new List<Script>();
 
         /// <summary>Raised with each sound, notification and time-scale change as it happens.</summary>
@@ -119,7 +118,7 @@ namespace GTA.StandIn
             PlayerExists = PlayerCanControl = true;
             TimeScale = 1f;
             Current = new Frame(); LastFrame = new Frame();
-            Sounds.Clear(); Notifications.Clear(); TimeScales.Clear(); Scripts.Clear();
+            Sounds.Clear(); Notifications.Clear(); Scripts.Clear();
         }
 
         /// <summary>Cursor normals rest at the screen centre; the stick rests at zero.</summary>
@@ -137,7 +136,6 @@ namespace GTA.StandIn
         internal static void SetTimeScale(float value)
         {
             TimeScale = value;
-            TimeScales.Add(value);
             if (Happened != null) Happened(string.Format(CultureInfo.InvariantCulture, "timescale {0:0.##}", value));
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using GTA;
 using GTA.StandIn;
 using RadialMenuUI;
 using Xunit;
