@@ -26,8 +26,23 @@ namespace RadialMenuUI {
         private float _lastCursorPy = -1f;
         private enum InputDevice { None, Mouse, Stick }
         private InputDevice _device;
-        public void BeginFrame() { }
+        private bool _rightKeyWasDown;
+        private bool _leftKeyWasDown;
+        private bool _rightKeyJustPressed;
+        private bool _leftKeyJustPressed;
+        public void BeginFrame() {
+            // Game.IsKeyPressed reports a held key, so an arrow key counts as pressed only on the
+            // frame it goes down.
+            bool rightDown = Game.IsKeyPressed(System.Windows.Forms.Keys.Right);
+            bool leftDown = Game.IsKeyPressed(System.Windows.Forms.Keys.Left);
+            _rightKeyJustPressed = rightDown && !_rightKeyWasDown;
+            _leftKeyJustPressed = leftDown && !_leftKeyWasDown;
+            _rightKeyWasDown = rightDown;
+            _leftKeyWasDown = leftDown;
+        }
         public void ResetForOpen() {
+            _rightKeyWasDown = Game.IsKeyPressed(System.Windows.Forms.Keys.Right);
+            _leftKeyWasDown = Game.IsKeyPressed(System.Windows.Forms.Keys.Left);
             // Seeds the last cursor position so the first frame after opening does not count a
             // stale cursor as a fresh move and steal input from the stick.
             _lastCursorPx = Function.Call<float>(Hash.GET_CONTROL_NORMAL, 0, 239) * VirtualCanvasWidth;
@@ -80,8 +95,8 @@ namespace RadialMenuUI {
             magnitude = 0f;
             return false;
         }
-        public bool NextVariantPressed() { return Game.IsControlJustPressed(Control.SelectNextWeapon) || Game.IsControlJustPressed(Control.FrontendRb) || Game.IsControlJustPressed(Control.FrontendRight) || Game.IsKeyPressed(System.Windows.Forms.Keys.Right); }
-        public bool PrevVariantPressed() { return Game.IsControlJustPressed(Control.SelectPrevWeapon) || Game.IsControlJustPressed(Control.FrontendLb) || Game.IsControlJustPressed(Control.FrontendLeft) || Game.IsKeyPressed(System.Windows.Forms.Keys.Left); }
+        public bool NextVariantPressed() { return Game.IsControlJustPressed(Control.SelectNextWeapon) || Game.IsControlJustPressed(Control.FrontendRb) || Game.IsControlJustPressed(Control.FrontendRight) || _rightKeyJustPressed; }
+        public bool PrevVariantPressed() { return Game.IsControlJustPressed(Control.SelectPrevWeapon) || Game.IsControlJustPressed(Control.FrontendLb) || Game.IsControlJustPressed(Control.FrontendLeft) || _leftKeyJustPressed; }
         /// <summary>
         /// Uses the disabled-control query, so the press is still seen while the script has
         /// disabled control 24 for the game.

@@ -283,10 +283,10 @@ namespace RadialMenuUI
         private bool OpenSelectedSubmenu()
         {
             RadialEntryDef entry = Current.GetEntryAtSlot(HoveredSlot);
-            if (entry?.Submenu == null)
+            if (entry?.Submenu == null || !entry.Enabled)
             {
-                RadialMenuDiagnostics.Write(string.Format("[radial] submenu open refusé menu={0} slot={1} reason=none",
-                    Current.Id, HoveredSlot));
+                RadialMenuDiagnostics.Write(string.Format("[radial] submenu open refusé menu={0} slot={1} reason={2}",
+                    Current.Id, HoveredSlot, entry?.Submenu == null ? "none" : "disabled"));
                 return false;
             }
 

@@ -283,7 +283,7 @@ namespace RadialMenuUI
         {
             Function.Call(Hash.SET_TEXT_FONT, 0);
             Function.Call(Hash.SET_TEXT_SCALE, 0f, scale);
-            Function.Call(Hash.SET_TEXT_COLOUR, color.R, color.G, color.B, (int)(alpha * 255));
+            Function.Call(Hash.SET_TEXT_COLOUR, color.R, color.G, color.B, (int)(alpha * color.A));
             Function.Call(Hash.SET_TEXT_OUTLINE, true);
             Function.Call(Hash.SET_TEXT_CENTRE, true);
             Function.Call(Hash.BEGIN_TEXT_COMMAND_DISPLAY_TEXT, "STRING");

@@ -138,6 +138,10 @@ namespace RadialMenuUI.Tests
             Assert.Equal(2, w.Confirmed[0].VariantIndex);
             w.Open();
             Assert.Equal(2, w.Controller.GetVariantIndex(entry));
+            w.Point(1);
+            GameState.KeysDown.Add(System.Windows.Forms.Keys.Right);
+            Wheel.Frames(3);
+            Assert.Equal(0, w.Controller.GetVariantIndex(entry));
         }
 
         [Fact]
@@ -226,6 +230,10 @@ namespace RadialMenuUI.Tests
             w.Controller.MenuChanged += m => menus.Add(m.Id);
             w.Open();
             w.Point(2);
+            w.Menu.GetEntryAtSlot(2).Enabled = false;
+            Wheel.Tap(Control.Attack);
+            Assert.Contains("[radial] submenu open refusé menu=squad slot=2 reason=disabled", w.Log);
+            w.Menu.GetEntryAtSlot(2).Enabled = true;
             Wheel.Tap(Control.Attack);
             Assert.Equal(1, w.Controller.NavigationDepth);
             Wheel.Tap(Control.Aim);
