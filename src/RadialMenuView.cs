@@ -50,9 +50,9 @@ namespace RadialMenuUI
             {
                 // Open animation lasts 120 ms of game time: at 60 ms t is 0.5, giving scale 0.96
                 // and half alpha.
-                float elapsed = (Game.GameTime - controller.OpenedAtGameTime) / 120f;
+                float elapsed = (Game.GameTime - controller.OpenedAtGameTime) / (float)RadialMenuConfig.OpenAnimMs;
                 float t = Math.Min(elapsed, 1f);
-                animScale = 0.92f + 0.08f * t;
+                animScale = RadialMenuConfig.OpenScaleFrom + 0.08f * t;
                 animFade = t;
             }
 
@@ -155,7 +155,7 @@ namespace RadialMenuUI
             // The draw size is taken from the texture so non-square icons keep their proportions
             // within iconSize.
             _assets.TryGetDrawSize(runtimePath, iconSize, out iconW, out iconH);
-            _assets.Draw(runtimePath, 31 + slot, ix, iy, iconW, iconH, 0f,
+            _assets.Draw(runtimePath, LevelIconBase + slot, ix, iy, iconW, iconH, 0f,
                 iconTint.R / 255f, iconTint.G / 255f, iconTint.B / 255f, (iconTint.A / 255f) * globalAlpha);
         }
 
@@ -227,8 +227,8 @@ namespace RadialMenuUI
             {
                 float arrowSize = RadialMenuConfig.HubRadiusW * 0.8f * animScale;
                 float arrowOff = RadialMenuConfig.HubRadiusW * 0.22f * animScale;
-                _assets.Draw(theme.ArrowLeftPath, 15, textCenterX - arrowSize, yV, arrowOff, arrowOff, 0f, 1f, 1f, 1f, globalAlpha);
-                _assets.Draw(theme.ArrowRightPath, 16, textCenterX + arrowSize, yV, arrowOff, arrowOff, 0f, 1f, 1f, 1f, globalAlpha);
+                _assets.Draw(theme.ArrowLeftPath, LevelArrowLeft, textCenterX - arrowSize, yV, arrowOff, arrowOff, 0f, 1f, 1f, 1f, globalAlpha);
+                _assets.Draw(theme.ArrowRightPath, LevelArrowRight, textCenterX + arrowSize, yV, arrowOff, arrowOff, 0f, 1f, 1f, 1f, globalAlpha);
             }
 
             DrawCenteredText(varLabel, textCenterX, yV,
@@ -255,7 +255,7 @@ namespace RadialMenuUI
             for (int d = 0; d < vc && d < 10; d++)
             {
                 string dotPath = d == vi ? theme.DotActivePath : theme.DotInactivePath;
-                _assets.Draw(dotPath, 17 + d,
+                _assets.Draw(dotPath, LevelDotBase + d,
                     startX + d * dotStep, dotY,
                     dotR, dotR, 0f, 1f, 1f, 1f, globalAlpha);
             }
