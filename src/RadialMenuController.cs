@@ -47,7 +47,7 @@ namespace RadialMenuUI
 
         // Index de variante sélectionnée par slot (uniquement pour les entrées avec variantes).
         // Persistant tant que le menu est ouvert ; reset à l'ouverture.
-        private readonly int[] _variantIndexBySlot = new int[12];
+        private readonly int[] _variantIndexBySlot = new int[RadialMenuDef.MaxSlots];
         /// <summary>
         /// Keyed by menu id and entry id; it lasts for the whole controller life so the last chosen
         /// variant comes back when the menu opens again.
@@ -99,7 +99,7 @@ namespace RadialMenuUI
                     Menu         = def.BackMenu,
                     Theme        = def.BackMenu.Theme ?? CurrentTheme,
                     HoveredSlot  = -1,
-                    VariantIndexes = new int[12]
+                    VariantIndexes = new int[RadialMenuDef.MaxSlots]
                 });
                 RadialMenuDiagnostics.Write("[radial] direct child menu=" + def.Id + " back=" + def.BackMenu.Id);
             }
@@ -447,9 +447,9 @@ namespace RadialMenuUI
             {
                 // VariantIndex reports the raw stored index, while the variant used is clamped to
                 // the last one.
-                int safeVARIANT = GetVariantIndex(entry);
-                RadialVariantDef v = entry.Variants[Math.Min(safeVARIANT, entry.Variants.Count - 1)];
-                r.VariantIndex = safeVARIANT;
+                int variantIndex = GetVariantIndex(entry);
+                RadialVariantDef v = entry.Variants[Math.Min(variantIndex, entry.Variants.Count - 1)];
+                r.VariantIndex = variantIndex;
                 r.VariantId    = v.Id;
                 r.VariantLabel = v.Label;
             }
