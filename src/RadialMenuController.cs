@@ -107,7 +107,7 @@ namespace RadialMenuUI
             _hoverArmed = false;
             _input.ResetForOpen();
             // Variants reset on every open, then the remembered ones are applied.
-            System.Array.Clear(_variantIndexBySlot, 0, _variantIndexBySlot.Length);
+            Array.Clear(_variantIndexBySlot, 0, _variantIndexBySlot.Length);
             RestoreConfirmedVariants(def);
             OpenedAtGameTime = GTA.Game.GameTime;
             IsOpen = true;
@@ -131,7 +131,7 @@ namespace RadialMenuUI
         {
             if (!IsOpen || def == null) return;
             Current = def;
-            System.Array.Clear(_variantIndexBySlot, 0, _variantIndexBySlot.Length);
+            Array.Clear(_variantIndexBySlot, 0, _variantIndexBySlot.Length);
             RestoreConfirmedVariants(def);
             HoveredSlot = -1;
             _hoverArmed = false;
@@ -292,7 +292,7 @@ namespace RadialMenuUI
 
             // A copy is saved because the live array is cleared for the child menu.
             int[] savedVariants = new int[_variantIndexBySlot.Length];
-            System.Array.Copy(_variantIndexBySlot, savedVariants, savedVariants.Length);
+            Array.Copy(_variantIndexBySlot, savedVariants, savedVariants.Length);
             _parents.Push(new NavigationFrame {
                 Menu  = Current,
                 Theme = CurrentTheme,
@@ -307,7 +307,7 @@ namespace RadialMenuUI
             // open it.
             _hoverArmed = true;
             _input.ResetForOpen();
-            System.Array.Clear(_variantIndexBySlot, 0, _variantIndexBySlot.Length);
+            Array.Clear(_variantIndexBySlot, 0, _variantIndexBySlot.Length);
             RestoreConfirmedVariants(Current);
             OpenedAtGameTime = GTA.Game.GameTime;
 
@@ -334,7 +334,7 @@ namespace RadialMenuUI
             CurrentTheme = frame.Theme;
             HoveredSlot = frame.HoveredSlot;
             // Copies back into the same array so that array stays the one the view reads.
-            System.Array.Copy(frame.VariantIndexes, _variantIndexBySlot, _variantIndexBySlot.Length);
+            Array.Copy(frame.VariantIndexes, _variantIndexBySlot, _variantIndexBySlot.Length);
             _hoverArmed = true;
             OpenedAtGameTime = GTA.Game.GameTime;
             GTA.Audio.PlaySoundFrontendAndForget(SoundNav, SoundSet);

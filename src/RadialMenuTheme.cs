@@ -11,8 +11,8 @@ namespace RadialMenuUI {
         private readonly Dictionary<string, string> _icons = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly List<string> _iconRegistrationOrder = new List<string>();
         private readonly List<string> _warmupPriorityKeys = new List<string>();
-        private readonly System.Collections.Generic.HashSet<string> _warmupPriorityKeySet =
-            new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        private readonly HashSet<string> _warmupPriorityKeySet =
+            new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public string Id { get; }
         public string BaseDirectory { get; set; } = string.Empty;
@@ -92,8 +92,8 @@ namespace RadialMenuUI {
         /// in priority order.
         /// </summary>
         internal IEnumerable<string> PriorityIconFilesForWarmup() {
-            System.Collections.Generic.HashSet<string> yielded =
-                new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            HashSet<string> yielded =
+                new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < _warmupPriorityKeys.Count; i++) {
                 string fn;
                 // Keys with no registered icon are skipped; a file shared by several keys is
@@ -103,8 +103,8 @@ namespace RadialMenuUI {
             }
         }
         internal IEnumerable<string> RegisteredIconFilesInWarmupOrder() {
-            System.Collections.Generic.HashSet<string> yielded =
-                new System.Collections.Generic.HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            HashSet<string> yielded =
+                new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             // Prioritised files come first; the second loop adds the rest in registration order
             // and shares the yielded set, so no file appears twice. In the built-in theme "hold"
             // and "vehicle" share a file, which therefore appears once.
