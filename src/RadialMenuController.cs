@@ -144,9 +144,8 @@ namespace RadialMenuUI
             if (!IsOpen) return;
             PressedThisFrame = false;
 
-            bool backToParent = _input.BackToParentPressed();
             // Back is handled before anything else; at the root it closes the menu.
-            if (backToParent)
+            if (_input.BackToParentPressed())
             {
                 if (ReturnToParent())
                 {
